@@ -198,7 +198,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         /// <param name="cell">Name of the cell element in export file</param>
         /// <param name="defaultValue">Value that is returned if the property is not found in masters or shape</param>
         /// <returns>PropertyValue object containing the value and the unit of the property. If searched element is not found, default value is returned.</returns>
-        public static PropertyValue getShapeProperty(XElement masterShape, XElement shape, string section, string row, string cell, PropertyValue defaultValue)
+        public static PropertyValue getShapeProperty(XElement masterShape, XElement shape, string section, string row, string cell, PropertyValue defaultValue = null)
         {
             // Variable to hold Section/Row/Cell element
             XElement element = null;

@@ -67,7 +67,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             }
 
             // set NCalc to not cache expressions for improved performance
-            NCalc.Expression.CacheEnabled = false;
+            global::NCalc.Expression.CacheEnabled = false;
 
             // store application paramers
             Dictionary<string, string> applicationPrameters = new Dictionary<string, string>();
