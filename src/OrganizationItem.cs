@@ -82,11 +82,10 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             if (this.createInstance)
             {
                 // The instance id is read as "element.instance". Its prefix becomes elementId, so
-                // properties are written to the element. short.Parse throws if that prefix is
-                // above 32767.
+                // properties are written to the element.
                 page.document.visioImporter.context.getLogger().writeLog("Existing element found with identifier \"" + identifier + "\", creating an instance.", LogLevel.Information);
                 this.instanceId = page.document.visioImporter.context.getModellingClient().createInstance(0, this.elementId, ModellingClient.parametersDictionaryToString(this.parameters));
-                this.elementId = short.Parse(instanceId.Substring(0, instanceId.IndexOf(".")));
+                this.elementId = int.Parse(instanceId.Substring(0, instanceId.IndexOf(".")));
             }
             else
             {

@@ -12,8 +12,10 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         /// centimetres out, so each unit needs one entry in each table. For example, with an in
         /// factor of 2.54 to centimetres, 2 in becomes 5.08 cm.
         /// </summary>
-        public static Dictionary<String, double> CONVERSION_FACTORS_TO = new Dictionary<String, double>();
-        public static Dictionary<String, double> CONVERSION_FACTORS_FROM = new Dictionary<String, double>();
+        public static Dictionary<String, double> CONVERSION_FACTORS_TO = new Dictionary<String, double>() {
+            { "in", 2.54 }, { "ft", 30.48 }, { "cm", 1 }, { "mm", 0.1 }, { "m", 100 } };
+        public static Dictionary<String, double> CONVERSION_FACTORS_FROM = new Dictionary<String, double>() {
+            { "in", 1 / 2.54 }, { "ft", 1 / 30.48 }, { "cm", 1 }, { "mm", 10 }, { "m", 0.01 } };
 
         public static String DEFAULT_UNIT = "in";
 

@@ -148,9 +148,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             }
             catch (Exception exception)
             {
-                // This status text mentions validation, but the error here comes from reading the
-                // files.
-                StatusLabel.Text = "Status: Validation error in the configuration file. " + exception.Message;
+                StatusLabel.Text = "Status: Error in reading files. " + exception.Message;
                 MessageBox.Show("Error in reading files. " + exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                 return;

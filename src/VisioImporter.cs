@@ -87,9 +87,9 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
             // initialise variables that are used multiple times.
             string pixelsPerInch = context.getOptionalApplicationSetting("pixelsperinch");
-            // Double.Parse uses the current culture, so a decimal separator that does not match
-            // the culture fails or parses wrongly. If the setting is absent, 100 is kept.
-            if (!String.IsNullOrEmpty(pixelsPerInch)) this.pixelsPerInch = Double.Parse(context.getOptionalApplicationSetting("pixelsperinch"));
+            // Parsed with the invariant culture, so "." is always the decimal separator. If the
+            // setting is absent, 100 is kept.
+            if (!String.IsNullOrEmpty(pixelsPerInch)) this.pixelsPerInch = Double.Parse(context.getOptionalApplicationSetting("pixelsperinch"), System.Globalization.CultureInfo.InvariantCulture);
             this.diagramElementType = context.getMandatoryApplicationSetting("diagramelementtype");
         }
 

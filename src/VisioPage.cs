@@ -120,7 +120,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             document.visioImporter.context.getLogger().writeLog("Start processing shapes elements", LogLevel.DEBUG);
             foreach (XElement shapeNode in xDocument.Root.Elements(VisioDocument.VISIO_NAMESPACE + "Shapes").Elements(VisioDocument.VISIO_NAMESPACE + "Shape"))
             {
-                processShape(shapeNode, 0, 0, null, new RuleType[] { RuleType.None, RuleType.Other });
+                processShape(shapeNode, 0, 0, null, new RuleType[] { RuleType.None, RuleType.Other, RuleType.Diagram });
             }
 
             // Import element other connectors 
@@ -201,7 +201,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
                     document.visioImporter.context.getLogger().writeLog("Importing connector element using mapping " + matchingMappingRuleNumber, LogLevel.INFO);
                     processConnectorShape(shapeNode, masterShape, matchingMappingRule, expressionArguments, parentXCoordinate, parentYCoordinate, out leftXCoordinate, out topYCoordinate);
                 }
-                else if (matchingMappingRule.type == RuleType.None || matchingMappingRule.type == RuleType.Other)
+                else if (matchingMappingRule.type == RuleType.None || matchingMappingRule.type == RuleType.Other || matchingMappingRule.type == RuleType.Diagram)
                 {
                     document.visioImporter.context.getLogger().writeLog("Importing element using mapping " + matchingMappingRuleNumber, LogLevel.INFO);
                     processElementShape(shapeNode, masterShape, matchingMappingRule, expressionArguments, parentXCoordinate, parentYCoordinate, out leftXCoordinate, out topYCoordinate);
