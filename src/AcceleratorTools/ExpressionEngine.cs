@@ -14,6 +14,8 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
     {
         private IContextManager context;
         private string customFunctionsNamespace;
+        // Function class by name, null for a name with none; looked up once per name.
+        private Dictionary<string, Type> functionTypes = new Dictionary<string, Type>();
 
         public ExpressionEngine(IContextManager context)
         {
@@ -37,24 +39,32 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
         {
             // A name with no class is left to NCalc, which has its own functions (if, in, ...) and
             // throws "Function not found" naming any other.
+            Type functionType;
+            if (!this.functionTypes.TryGetValue(name, out functionType))
+                this.functionTypes[name] = functionType = findFunctionType(name);
+            if (functionType == null) return;
+
+            CustomFunctionBase function;
+            try
+            {
+                function = (CustomFunctionBase)Activator.CreateInstance(functionType, args, this.context);
+            }
+            catch (TargetInvocationException exception)
+            {
+                throw exception.InnerException;
+            }
+            args.Result = function.evaluate();
+        }
+
+        private Type findFunctionType(string name)
+        {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type functionType = assembly.GetType(this.customFunctionsNamespace + "." + name);
                 if (functionType != null && typeof(CustomFunctionBase).IsAssignableFrom(functionType))
-                {
-                    CustomFunctionBase function;
-                    try
-                    {
-                        function = (CustomFunctionBase)Activator.CreateInstance(functionType, args, this.context);
-                    }
-                    catch (TargetInvocationException exception)
-                    {
-                        throw exception.InnerException;
-                    }
-                    args.Result = function.evaluate();
-                    return;
-                }
+                    return functionType;
             }
+            return null;
         }
     }
 }
