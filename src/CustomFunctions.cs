@@ -117,8 +117,11 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            // Unlike the other functions, this one does not check for a null shape argument.
             ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            if (shapeParameter == null)
+            {
+                return null;
+            }
             string name = (string)((object[])this.parameters)[1];
             string Namespace = (string)((object[])this.parameters)[2];
             string value = VisioDocument.getOptionalAttribute(shapeParameter.masterShape, name, Namespace);
@@ -135,6 +138,10 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         public override object evaluate()
         {
             ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            if (shapeParameter == null)
+            {
+                return null;
+            }
             string propertyNamePath = (string)((object[])this.parameters)[1];
             // The fifth argument is the output unit and the sixth is passed to PropertyValue, so
             // the result is converted to that unit through getNumericalValue.
@@ -246,11 +253,19 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         public override object evaluate()
         {
             ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            if (shapeParameter == null)
+            {
+                return null;
+            }
             string xpath = (string)((object[])this.parameters)[1];
 
             // The XPath is evaluated with the shape as the context node. A match is wrapped as a
-            // new ShapeParameter.
+            // new ShapeParameter, and no match gives null.
             var node = ((XNode)shapeParameter.shape).XPathSelectElement(xpath);
+            if (node == null)
+            {
+                return null;
+            }
 
             return new ShapeParameter(node, shapeParameter.masterElementId, shapeParameter.document);
         }

@@ -54,7 +54,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             }
             else
             {
-                return convertNumericalValue(outputUnit);
+                return convertNumericalValue(outputUnit.ToLower());
             }
         }
         public double getNumericalValue()
@@ -68,8 +68,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
                 throw new Exception("Unknown conversion from \"" + unit + "\" to centimeters");
             double valueInCentimeters = double.Parse(value, CultureInfo.InvariantCulture) * CONVERSION_FACTORS_TO[unit];
 
-            // outputUnit is looked up exactly as given, not lowercased, so its key must match its
-            // case.
+            // outputUnit comes lowercased, to match the lowercase keys.
             if (!CONVERSION_FACTORS_FROM.ContainsKey(outputUnit))
                 throw new Exception("Unknown conversion from centimeters to \"" + outputUnit + "\"");
             return valueInCentimeters * CONVERSION_FACTORS_FROM[outputUnit];

@@ -169,14 +169,16 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
             ElementMapping matchingMappingRule = null;
             int matchingMappingRuleNumber = 0;
-            // Rule order matters because the first match wins. The counter is the rule's 1-based
-            // position and is used only in log messages.
+            // Rule order matters because the first match wins, and its shape is imported only in
+            // the pass of its type. The counter is the rule's 1-based position and is used only in
+            // log messages.
             foreach (ElementMapping mappingRule in document.visioImporter.mappingRules)
             {
                 matchingMappingRuleNumber++;
-                if (mappingRule.isMatch(expressionArguments) && filter.Contains(mappingRule.type))
+                if (mappingRule.isMatch(expressionArguments))
                 {
-                    matchingMappingRule = mappingRule;
+                    if (filter.Contains(mappingRule.type))
+                        matchingMappingRule = mappingRule;
                     break;
                 }
             }

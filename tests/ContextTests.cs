@@ -36,6 +36,8 @@ namespace SELVANO.SELVANOSuite.VisioImporter.Tests
                 "attribute(shape, 'NameU') == 'Process' && text(shape) == 'Order goods' && shapedata(shape, 'Owner', '') == 'Ann'" +
                 " && attribute(shape, 'Missing', 'none') == 'none' && property(shape, '', '', 'Width', '0') == '2.5'", Shape()));
             Assert.Equal(6.35, (double)engine.evaluateExpressionAsObject("numericalproperty(shape, '', '', 'Width', 'cm', '0')", Shape()), 6);
+            Assert.Null(engine.evaluateExpressionAsObject("text(xpath(shape, 'Missing'))", Shape()));
+            Assert.Null(engine.evaluateExpressionAsObject("mastershapeattribute(xpath(shape, 'Missing'), 'NameU')", Shape()));
             Exception unknown = Assert.ThrowsAny<Exception>(() => engine.evaluateExpressionAsObject("nosuchfunction(shape)", Shape()));
             Assert.Contains("nosuchfunction", unknown.Message);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using Xunit;
@@ -56,7 +57,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
             {
-                new VisioImporter(Configuration(directory, RULES), new List<byte[]> { first, second }).processImport();
+                new VisioImporter(Configuration(directory, RULES + "<mapping elementtype='Note' matchingshape='true'/>"), new List<byte[]> { first, second }).processImport();
             }
             finally
             {
@@ -69,6 +70,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter.Tests
             Assert.Equal(new[] { "Main", "Second" }, names("Diagram"));
             Assert.Equal(new[] { "Sales", "Warehouse" }, names("Role"));
             Assert.Equal(new[] { "Check order", "Ship goods", "Pack" }, names("Task"));
+            Assert.Empty(names("Note"));
 
             XElement check = named("Check order");
             Assert.Equal("InstanceGraphicalProperties=150,-325,100,50;ProcessLevel=1", (string)check.Attribute("parameters"));
@@ -88,6 +90,22 @@ namespace SELVANO.SELVANOSuite.VisioImporter.Tests
         }
 
         [Fact]
+        public void RoleOfAnElementWithAnIdAbove32767GetsAnInstanceAndItsProperties()
+        {
+            string directory = Directory();
+            StringBuilder fill = new StringBuilder("<Shapes>");
+            for (int id = 1; id <= 32767; id++) fill.Append("<Shape ID='" + id + "' Master='1'>" + Cell("PinX", 1) + Cell("PinY", 1) + "</Shape>");
+            string lane = "<Shapes>" + Shape(1, 2, "Sales", 1, 1) + "</Shapes>";
+            new VisioImporter(Configuration(directory, "<mapping elementtype='Role' type='role' useexisting='true' matchingshape=\"masterattribute(shape, 'NameU') == 'Lane'\">" +
+                "<attribute name='name' value='text(shape)'/><attribute name='Owner' value=\"'Ann'\"/></mapping><mapping elementtype='Note' matchingshape='true'/>"),
+                new List<byte[]> { Create("Fill", fill + "</Shapes>", "One", lane, "Two", lane) }).processImport();
+
+            XElement role = XDocument.Load(directory + "model.xml").Root.Elements("element").Single(e => (string)e.Attribute("type") == "Role");
+            Assert.Equal("32770.1", (string)role.Element("instance").Attribute("id"));
+            Assert.Equal("Ann", (string)role.Element("property"));
+        }
+
+        [Fact]
         public void ConfigurationBreakingTheSchemaIsRefusedListingTheErrors()
         {
             Exception error = Assert.ThrowsAny<Exception>(() => new VisioImporter(
@@ -101,10 +119,10 @@ namespace SELVANO.SELVANOSuite.VisioImporter.Tests
         public void MatchingExpressionThatIsNotBooleanIsAnErrorNamingTheRule()
         {
             string directory = Directory();
-            VisioImporter importer = new VisioImporter(Configuration(directory, RULES + "<mapping elementtype='Task' matchingshape='text(shape)'/>"),
+            VisioImporter importer = new VisioImporter(Configuration(directory, "<mapping elementtype='Task' matchingshape='text(shape)'/>" + RULES),
                 new List<byte[]> { Create("Main", "<Shapes>" + Shape(1, 1, "Check order", 2, 3) + "</Shapes>") });
             Exception error = Assert.ThrowsAny<Exception>(() => importer.processImport());
-            Assert.Contains("Matching rule was not evaluated as boolean. Rule number: 5", error.Message);
+            Assert.Contains("Matching rule was not evaluated as boolean. Rule number: 1", error.Message);
             Assert.Contains("Error occurred when processing page \"Main\"", error.Message);
             Assert.True(((FileLogger)importer.context.getLogger()).errorWritten);
         }
