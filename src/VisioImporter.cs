@@ -89,7 +89,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             string pixelsPerInch = context.getOptionalApplicationSetting("pixelsperinch");
             // Parsed with the invariant culture, so "." is always the decimal separator. If the
             // setting is absent, 100 is kept.
-            if (!String.IsNullOrEmpty(pixelsPerInch)) this.pixelsPerInch = Double.Parse(context.getOptionalApplicationSetting("pixelsperinch"), System.Globalization.CultureInfo.InvariantCulture);
+            if (!String.IsNullOrEmpty(pixelsPerInch)) this.pixelsPerInch = Double.Parse(pixelsPerInch, System.Globalization.CultureInfo.InvariantCulture);
             this.diagramElementType = context.getMandatoryApplicationSetting("diagramelementtype");
         }
 

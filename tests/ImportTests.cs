@@ -94,7 +94,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter.Tests
         {
             string directory = Directory();
             StringBuilder fill = new StringBuilder("<Shapes>");
-            for (int id = 1; id <= 32767; id++) fill.Append("<Shape ID='" + id + "' Master='1'>" + Cell("PinX", 1) + Cell("PinY", 1) + "</Shape>");
+            for (int id = 1; id <= 32767; id++) fill.Append(Shape(id, 1, "", 1, 1));
             string lane = "<Shapes>" + Shape(1, 2, "Sales", 1, 1) + "</Shapes>";
             new VisioImporter(Configuration(directory, "<mapping elementtype='Role' type='role' useexisting='true' matchingshape=\"masterattribute(shape, 'NameU') == 'Lane'\">" +
                 "<attribute name='name' value='text(shape)'/><attribute name='Owner' value=\"'Ann'\"/></mapping><mapping elementtype='Note' matchingshape='true'/>"),
