@@ -21,13 +21,13 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         public override object evaluate()
         {
             // A null shape argument makes the function return null instead of throwing.
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
             }
-            string name = (string)((object[])this.parameters)[1];
-            string Namespace = (string)((object[])this.parameters)[2];
+            string name = (string)this.parameters[1];
+            string Namespace = (string)this.parameters[2];
             string value = VisioDocument.getOptionalAttribute(shapeParameter.shape, name, Namespace);
             if (value == null && shapeParameter.masterShape != null)
             {
@@ -49,7 +49,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
@@ -75,13 +75,13 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
             }
-            string propertyNamePath = (string)((object[])this.parameters)[1];
-            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, (string)((object[])this.parameters)[2], (string)((object[])this.parameters)[3], new PropertyValue((string)((object[])this.parameters)[4])).getStringValue();
+            string propertyNamePath = (string)this.parameters[1];
+            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[4])).getStringValue();
 
             // True when getStringValue gives a value other than null.
             return value != null;
@@ -95,13 +95,13 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
             }
-            string name = (string)((object[])this.parameters)[1];
-            string Namespace = (string)((object[])this.parameters)[2];
+            string name = (string)this.parameters[1];
+            string Namespace = (string)this.parameters[2];
             // Reads only the master element, with no fallback to the shape itself. The result is
             // "" when the attribute is missing.
             string value = VisioDocument.getOptionalAttribute(shapeParameter.masterElement, name, Namespace);
@@ -117,13 +117,13 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
             }
-            string name = (string)((object[])this.parameters)[1];
-            string Namespace = (string)((object[])this.parameters)[2];
+            string name = (string)this.parameters[1];
+            string Namespace = (string)this.parameters[2];
             string value = VisioDocument.getOptionalAttribute(shapeParameter.masterShape, name, Namespace);
             if (value == null) value = "";
             return value;
@@ -137,16 +137,16 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
             }
-            string propertyNamePath = (string)((object[])this.parameters)[1];
+            string propertyNamePath = (string)this.parameters[1];
             // The fifth argument is the output unit and the sixth is passed to PropertyValue, so
             // the result is converted to that unit through getNumericalValue.
-            string unit = (string)((object[])this.parameters)[4];
-            double value = VisioDocument.getShapeProperty(shapeParameter.masterShape,shapeParameter.shape, propertyNamePath, (string)((object[])this.parameters)[2], (string)((object[])this.parameters)[3], new PropertyValue((string)((object[])this.parameters)[5])).getNumericalValue(unit);
+            string unit = (string)this.parameters[4];
+            double value = VisioDocument.getShapeProperty(shapeParameter.masterShape,shapeParameter.shape, propertyNamePath, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[5])).getNumericalValue(unit);
             return value;
         }
     }
@@ -157,7 +157,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         public parentshape(FunctionArgs args, IContextManager context) : base(args, context, 1, new string[] { "ShapeParameter" }) { }
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
@@ -176,13 +176,13 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
             }
-            string propertyNamePath = (string)((object[])this.parameters)[1];
-            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, (string)((object[])this.parameters)[2], (string)((object[])this.parameters)[3], new PropertyValue((string)((object[])this.parameters)[4])).getStringValue();
+            string propertyNamePath = (string)this.parameters[1];
+            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[4])).getStringValue();
             if (value == null) value = "";
             return value;
         }
@@ -195,7 +195,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
@@ -204,9 +204,9 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             // Reads the Value field of the shape data row with the given name. The last argument
             // is passed to PropertyValue.
             String propertyNamePath = "Property";
-            String PropertyName = (String)((object[])this.parameters)[1];
+            String PropertyName = (String)this.parameters[1];
             string valueFieldName = "Value";
-            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, PropertyName, valueFieldName, new PropertyValue((string)((object[])this.parameters)[2])).getStringValue();
+            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, PropertyName, valueFieldName, new PropertyValue((string)this.parameters[2])).getStringValue();
             if (value == null) value = "";
             return value;
         }
@@ -220,7 +220,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
@@ -252,16 +252,16 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
         public override object evaluate()
         {
-            ShapeParameter shapeParameter = (ShapeParameter)((object[])this.parameters)[0];
+            ShapeParameter shapeParameter = (ShapeParameter)this.parameters[0];
             if (shapeParameter == null)
             {
                 return null;
             }
-            string xpath = (string)((object[])this.parameters)[1];
+            string xpath = (string)this.parameters[1];
 
             // The XPath is evaluated with the shape as the context node. A match is wrapped as a
             // new ShapeParameter, and no match gives null.
-            var node = ((XNode)shapeParameter.shape).XPathSelectElement(xpath);
+            var node = shapeParameter.shape.XPathSelectElement(xpath);
             if (node == null)
             {
                 return null;

@@ -115,7 +115,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
                 this.context.getLogger().writeLog("Rules processed", LogLevel.Info);
 
                 // open model returns a zero of model id could not be found from the client
-                int modelId = this.context.getModellingClient().getModelIdByName((string)this.context.getMandatoryApplicationSetting("modelname"));
+                int modelId = this.context.getModellingClient().getModelIdByName(this.context.getMandatoryApplicationSetting("modelname"));
 
                 // The model is opened before any document is read, and every file is imported into
                 // this same model.
@@ -135,7 +135,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
                 // save model if requested. Model is not always required to be saved, because
                 // user model is typically processed by multiple source files
-                string closeClient = (string)this.context.getMandatoryApplicationSetting("closeclient");
+                string closeClient = this.context.getMandatoryApplicationSetting("closeclient");
                 // Only the values "true" or "1" cause a save; any other value leaves the model
                 // unsaved.
                 if (closeClient == "true" || closeClient == "1")
