@@ -27,15 +27,15 @@ namespace SELVANO.SELVANOSuite.VisioImporter
                 return null;
             }
             string name = (string)this.parameters[1];
-            string Namespace = (string)this.parameters[2];
-            string value = VisioDocument.getOptionalAttribute(shapeParameter.shape, name, Namespace);
+            string defaultValue = (string)this.parameters[2];
+            string value = VisioDocument.getOptionalAttribute(shapeParameter.shape, name, defaultValue);
             if (value == null && shapeParameter.masterShape != null)
             {
-                value = VisioDocument.getOptionalAttribute(shapeParameter.masterShape, name, Namespace);
+                value = VisioDocument.getOptionalAttribute(shapeParameter.masterShape, name, defaultValue);
             }
             if (value == null && shapeParameter.masterElement != null)
             {
-                value = VisioDocument.getOptionalAttribute(shapeParameter.masterElement, name, Namespace);
+                value = VisioDocument.getOptionalAttribute(shapeParameter.masterElement, name, defaultValue);
             }
             if (value == null) value = "";
             return value;
@@ -80,8 +80,8 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             {
                 return null;
             }
-            string propertyNamePath = (string)this.parameters[1];
-            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[4])).getStringValue();
+            string section = (string)this.parameters[1];
+            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, section, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[4])).getStringValue();
 
             // True when getStringValue gives a value other than null.
             return value != null;
@@ -101,10 +101,10 @@ namespace SELVANO.SELVANOSuite.VisioImporter
                 return null;
             }
             string name = (string)this.parameters[1];
-            string Namespace = (string)this.parameters[2];
+            string defaultValue = (string)this.parameters[2];
             // Reads only the master element, with no fallback to the shape itself. The result is
             // "" when the attribute is missing.
-            string value = VisioDocument.getOptionalAttribute(shapeParameter.masterElement, name, Namespace);
+            string value = VisioDocument.getOptionalAttribute(shapeParameter.masterElement, name, defaultValue);
             if (value == null) value = "";
             return value;
         }
@@ -123,8 +123,8 @@ namespace SELVANO.SELVANOSuite.VisioImporter
                 return null;
             }
             string name = (string)this.parameters[1];
-            string Namespace = (string)this.parameters[2];
-            string value = VisioDocument.getOptionalAttribute(shapeParameter.masterShape, name, Namespace);
+            string defaultValue = (string)this.parameters[2];
+            string value = VisioDocument.getOptionalAttribute(shapeParameter.masterShape, name, defaultValue);
             if (value == null) value = "";
             return value;
         }
@@ -142,11 +142,11 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             {
                 return null;
             }
-            string propertyNamePath = (string)this.parameters[1];
+            string section = (string)this.parameters[1];
             // The fifth argument is the output unit and the sixth is passed to PropertyValue, so
             // the result is converted to that unit through getNumericalValue.
             string unit = (string)this.parameters[4];
-            double value = VisioDocument.getShapeProperty(shapeParameter.masterShape,shapeParameter.shape, propertyNamePath, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[5])).getNumericalValue(unit);
+            double value = VisioDocument.getShapeProperty(shapeParameter.masterShape,shapeParameter.shape, section, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[5])).getNumericalValue(unit);
             return value;
         }
     }
@@ -181,8 +181,8 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             {
                 return null;
             }
-            string propertyNamePath = (string)this.parameters[1];
-            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[4])).getStringValue();
+            string section = (string)this.parameters[1];
+            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, section, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[4])).getStringValue();
             if (value == null) value = "";
             return value;
         }
@@ -203,10 +203,10 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
             // Reads the Value field of the shape data row with the given name. The last argument
             // is passed to PropertyValue.
-            String propertyNamePath = "Property";
-            String PropertyName = (String)this.parameters[1];
+            String section = "Property";
+            String propertyName = (String)this.parameters[1];
             string valueFieldName = "Value";
-            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, propertyNamePath, PropertyName, valueFieldName, new PropertyValue((string)this.parameters[2])).getStringValue();
+            string value = VisioDocument.getShapeProperty(shapeParameter.masterShape, shapeParameter.shape, section, propertyName, valueFieldName, new PropertyValue((string)this.parameters[2])).getStringValue();
             if (value == null) value = "";
             return value;
         }
@@ -233,14 +233,14 @@ namespace SELVANO.SELVANOSuite.VisioImporter
 
             // Only text nodes directly under Text are joined, so text inside child elements is
             // skipped. Newlines are removed and spaces are trimmed from both ends.
-            var vBlocks = textNode.Nodes().OfType<XText>();
-            string vString = "";
-            foreach (XText vBlock in vBlocks)
+            var textBlocks = textNode.Nodes().OfType<XText>();
+            string shapeText = "";
+            foreach (XText textBlock in textBlocks)
             {
-                vString += vBlock.Value;
+                shapeText += textBlock.Value;
             }
 
-            return vString.Replace("\n", "").Trim(' ');
+            return shapeText.Replace("\n", "").Trim(' ');
         }
     }
 

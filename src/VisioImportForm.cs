@@ -187,25 +187,25 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         }
 
         /// <summary>
-        /// Function for reading a file to _memorystream
+        /// Function for reading a file to a byte array
         /// </summary>
         /// <param name="path">Path of the file that will be imported as MemoryStream</param>
         private byte[] readFile(string path)
         {
             byte[] fileBytes = null;
-            using (MemoryStream _memoryStream = new MemoryStream())
+            using (MemoryStream memoryStream = new MemoryStream())
             {
                 // FileShare.ReadWrite allows a file that is still open in another program to be
                 // read.
                 FileStream fileStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
                 // copy stream data to memorystream
-                fileStream.CopyTo(_memoryStream);
+                fileStream.CopyTo(memoryStream);
 
                 fileStream.Close();
                 fileStream.Dispose();
 
-                fileBytes = _memoryStream.ToArray();
+                fileBytes = memoryStream.ToArray();
             }
             return fileBytes;
         }

@@ -69,21 +69,21 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             // set NCalc to not cache expressions for improved performance
             global::NCalc.Expression.CacheEnabled = false;
 
-            // store application paramers
-            Dictionary<string, string> applicationPrameters = new Dictionary<string, string>();
+            // store application parameters
+            Dictionary<string, string> applicationParameters = new Dictionary<string, string>();
             foreach (XAttribute attribute in this.importConfiguration.Root.Attributes())
             {
                 // Each attribute on the root element becomes a setting named by its local name.
                 // Any later key with the same name replaces it.
-                applicationPrameters.Add(attribute.Name.LocalName, attribute.Value);
+                applicationParameters.Add(attribute.Name.LocalName, attribute.Value);
             }
             // These two keys are set after the configuration has been read, so values from the
             // configuration cannot override them.
-            applicationPrameters["applicationversion"] = "1.3.1";
-            applicationPrameters["solutionspecificcustomfunctionsnamespace"] = "SELVANO.SELVANOSuite.VisioImporter";
+            applicationParameters["applicationversion"] = "1.3.1";
+            applicationParameters["solutionspecificcustomfunctionsnamespace"] = "SELVANO.SELVANOSuite.VisioImporter";
 
             // initialize context manager
-            this.context = new VisioImporterContextManager(applicationPrameters);
+            this.context = new VisioImporterContextManager(applicationParameters);
 
             // initialise variables that are used multiple times.
             string pixelsPerInch = context.getOptionalApplicationSetting("pixelsperinch");
@@ -105,11 +105,11 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             int ruleOrder = 1;
             try
             {
-                foreach (XElement validationElement in this.importConfiguration.Root.Elements(CONFIGURATION_XML_NAMESPACE + "mapping"))
+                foreach (XElement mappingElement in this.importConfiguration.Root.Elements(CONFIGURATION_XML_NAMESPACE + "mapping"))
                 {
                     // The order value starts at 1 and follows the order of the mapping elements in
                     // the document.
-                    mappingRules.Add(new ElementMapping(this.context, validationElement, ruleOrder));
+                    mappingRules.Add(new ElementMapping(this.context, mappingElement, ruleOrder));
                     ruleOrder++;
                 }
                 this.context.getLogger().writeLog("Rules processed", LogLevel.Info);

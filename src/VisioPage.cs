@@ -589,17 +589,17 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             if (string.IsNullOrEmpty(id) && useExisting == true)
                 document.visioImporter.context.getLogger().writeLog("Identifier was found to be empty, and thus it cannot be used to compare elements.", LogLevel.INFO);
 
-            OrganizationItem oi;
+            OrganizationItem organizationItem;
             // A null useExisting counts as true here. Only an explicit false forces a new role.
             if (!string.IsNullOrEmpty(id) && useExisting != false && document.visioImporter.importedElements.ContainsKey(id))
             {
                 
                 int existingElementId = document.visioImporter.importedElements[id];
-                oi = new OrganizationItem(this, true, null, null, existingElementId, shapeId, id, elementCreationProperties);
+                organizationItem = new OrganizationItem(this, true, null, null, existingElementId, shapeId, id, elementCreationProperties);
             }
             else
             {
-                oi = new OrganizationItem(this, false, matchingMappingRule.elementType, elementName, 0, shapeId, id, elementCreationProperties);
+                organizationItem = new OrganizationItem(this, false, matchingMappingRule.elementType, elementName, 0, shapeId, id, elementCreationProperties);
             }
 
 
@@ -615,12 +615,12 @@ namespace SELVANO.SELVANOSuite.VisioImporter
                         // shape.
                         if (!(value is String))
                             throw new Exception("Attribute \"" + key + "\" value is not string");
-                        oi.addProperty(key, (String)value);
+                        organizationItem.addProperty(key, (String)value);
                     }
                 }
             }
 
-            document.organizationItems.Add(oi);
+            document.organizationItems.Add(organizationItem);
 
         }
 
