@@ -95,16 +95,14 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         {
             // One row per point, with columns x, y and diagram, the same layout as
             // ConnectorPath.toArray.
-            int[,] tableAR = new int[input.Count, 3];
-            int i = 0;
-            for(int y=0; y < input.Count; y++)
+            int[,] array = new int[input.Count, 3];
+            for(int i=0; i < input.Count; i++)
             {
-                tableAR[y, 0] = input[i].x;
-                tableAR[y, 1] = input[i].y;
-                tableAR[y, 2] = input[i].diagram;
-                i++;
+                array[i, 0] = input[i].x;
+                array[i, 1] = input[i].y;
+                array[i, 2] = input[i].diagram;
             }
-            return tableAR;
+            return array;
         }
     }
 }

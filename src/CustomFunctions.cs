@@ -146,8 +146,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             // The fifth argument is the output unit and the sixth is passed to PropertyValue, so
             // the result is converted to that unit through getNumericalValue.
             string unit = (string)this.parameters[4];
-            double value = VisioDocument.getShapeProperty(shapeParameter.masterShape,shapeParameter.shape, section, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[5])).getNumericalValue(unit);
-            return value;
+            return VisioDocument.getShapeProperty(shapeParameter.masterShape,shapeParameter.shape, section, (string)this.parameters[2], (string)this.parameters[3], new PropertyValue((string)this.parameters[5])).getNumericalValue(unit);
         }
     }
 

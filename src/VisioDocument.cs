@@ -378,13 +378,9 @@ namespace SELVANO.SELVANOSuite.VisioImporter
         /// <returns>XML document</returns>
         public static XDocument getXMLFromPart(PackagePart packagePart)
         {
-            XDocument xmlDocument = null;
-
             // Read the Xml document from the part's stream.
-            Stream receiveStream = packagePart.GetStream();
             // The part stream is not disposed here; it is released when the package is closed.
-            xmlDocument = XDocument.Load(receiveStream);
-            return xmlDocument;
+            return XDocument.Load(packagePart.GetStream());
         }
 
         /// <summary>

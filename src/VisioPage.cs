@@ -585,12 +585,11 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             String id = matchingMappingRule.getIdentifier(expressionArguments);
             if (String.IsNullOrEmpty(id))
                 id = elementName;
-            bool? useExisting = matchingMappingRule.getUseExisting(expressionArguments);
+            bool useExisting = matchingMappingRule.getUseExisting(expressionArguments);
             if (string.IsNullOrEmpty(id) && useExisting == true)
                 document.visioImporter.context.getLogger().writeLog("Identifier was found to be empty, and thus it cannot be used to compare elements.", LogLevel.INFO);
 
             OrganizationItem organizationItem;
-            // A null useExisting counts as true here. Only an explicit false forces a new role.
             if (!string.IsNullOrEmpty(id) && useExisting != false && document.visioImporter.importedElements.ContainsKey(id))
             {
                 
@@ -954,8 +953,7 @@ namespace SELVANO.SELVANOSuite.VisioImporter
             document.visioImporter.createdDiagramYCoordinate += 100;
             creationProperties.Add("ProcessLevel", "0");
             document.visioImporter.context.getLogger().writeLog("Creating diagram for page \"" + diagramName + "\"", LogLevel.INFO);
-            int diagramId =  document.visioImporter.context.getModellingClient().createElement(0, document.visioImporter.diagramElementType, diagramName, ModellingClient.parametersDictionaryToString(creationProperties));
-            return diagramId;
+            return document.visioImporter.context.getModellingClient().createElement(0, document.visioImporter.diagramElementType, diagramName, ModellingClient.parametersDictionaryToString(creationProperties));
         }
     }
 }
